@@ -414,7 +414,7 @@ namespace RMSLib.AppUI
 						// Any other save clears them, so the count only builds up over
 						// back-to-back reboots.
 						loginInfo.AutoRebooted = true;
-						loginInfo.AutoRebootCount = _nAutoRebootCount + 1;
+						loginInfo.AutoRebootCount = _nAutoRebootCount;
 					}
 					else
 					{
@@ -541,16 +541,12 @@ namespace RMSLib.AppUI
 				}
 			}
 
-			// After a tenant change the old session is not cleared. It is cleared only when
-			// logging in again on the same device id.
+			// The previous session is cleared, whether or not the device id (tenant) changed.
 			if (_lastLoginDeviceId != Device.DeviceId) 
 			{
 				Log.Add(string.Format("Device id changed from {0} to {1}. Clearing previous data.", _lastLoginDeviceId, Device.DeviceId), "Login");
 			}
-			else 
-			{
-				aSession.Clear(false);
-			}
+			aSession.Clear(false);
 
 			if (_loginAutoRetryStatus == null) _loginAutoRetryStatus = new StatusMessage(AutoLoginStatusID, string.Empty);
 			StatusMessageMgr.Global[AutoLoginStatusID] = _loginAutoRetryStatus;
@@ -671,8 +667,8 @@ namespace RMSLib.AppUI
 			_loginAutoRetryStatus.Flicker = true;
 			_loginAutoRetryStatus.ActionButtonVisible = true;
 			_loginAutoRetryStatus.ActionButtonText = "Reboot";	
-			// Action gets a handler added on every call and none is ever removed. All earlier
-			// handlers (Retry now, Reboot) stay attached to this status message.
+			_loginAutoRetryStatus.Action -= new EventHandler(m_autoLoginStatus_RetryNow);
+			_loginAutoRetryStatus.Action -= new EventHandler(m_autoLoginStatus_Reboot);
 			_loginAutoRetryStatus.Action += new EventHandler(m_autoLoginStatus_Reboot);
 			_loginAutoRetryStatus.Update();
 
@@ -692,6 +688,8 @@ namespace RMSLib.AppUI
 			_loginAutoRetryStatus.Flicker = true;
 			_loginAutoRetryStatus.ActionButtonVisible = true;
 			_loginAutoRetryStatus.ActionButtonText = "Reboot";
+			_loginAutoRetryStatus.Action -= new EventHandler(m_autoLoginStatus_RetryNow);
+			_loginAutoRetryStatus.Action -= new EventHandler(m_autoLoginStatus_Reboot);
 			_loginAutoRetryStatus.Action += new EventHandler(m_autoLoginStatus_Reboot);
 			_loginAutoRetryStatus.Update();
 
@@ -735,7 +733,9 @@ namespace RMSLib.AppUI
 			_loginAutoRetryStatus.ActionButtonVisible = true;
 			_loginAutoRetryStatus.ActionButtonText = "Retry now";	
 			// This runs every time before a retry, and with RaiseBeforeRetryEverySecond set that
-			// is once a second. The RetryNow handler piles up with each call.
+			// is once a second, so the handler it adds first replaces the one of the last call.
+			_loginAutoRetryStatus.Action -= new EventHandler(m_autoLoginStatus_RetryNow);
+			_loginAutoRetryStatus.Action -= new EventHandler(m_autoLoginStatus_Reboot);
 			_loginAutoRetryStatus.Action += new EventHandler(m_autoLoginStatus_RetryNow);
 			_loginAutoRetryStatus.Update();
 			
@@ -839,10 +839,9 @@ namespace RMSLib.AppUI
 			// A max of zero or less turns off auto reboot, and the stored count is left unchanged.
 			if (maxRebootCount <= 0) return;
 			
-			// The check is strict, so with a max of 3 the device reboots while the count is 0 to
-			// 3. It gives up once the count is above 3, then resets the count and warns the
-			// driver.
-			if (GetAutoRebootCount() > maxRebootCount) 
+			// With a max of 3 the device reboots while the count is 0 to 2. It gives up once the
+			// count reaches 3, then resets the count and warns the driver.
+			if (GetAutoRebootCount() >= maxRebootCount) 
 			{
 				ResetAutoRebootCount();
 

@@ -53,7 +53,7 @@ namespace RMSLib.AppUI
         private static Dictionary<string, DateTime> s_armLiftSensorError = new Dictionary<string, DateTime>(); // key is ArmLiftSensor.GetDescString(), DateTime is last note time for the sensorId.
         private static string _lastGpsError = null;
         private static bool _firstGpsData = true;
-        private static System.Windows.Forms.Timer _autoShutdownTimer = new System.Windows.Forms.Timer();
+        private static System.Windows.Forms.Timer _autoShutdownTimer;
         private static bool _isShowingShutdownDialog = false;
         private static DriverFatigueManager s_driverFatigueManager;
         private static System.Threading.Timer _firstTimeQueryTimer;
@@ -198,6 +198,9 @@ namespace RMSLib.AppUI
 			{
 				bnLogin.Click += new System.EventHandler(bnLogin_Click);
 			}
+
+            tabMain.DrawMode = TabDrawMode.OwnerDrawFixed;
+            tabMain.DrawItem += new DrawItemEventHandler(tabMain_DrawItem);
 
             _fMain.SizeChanged += new EventHandler(_fMain_SizeChanged);
             // The form is shown before the config check so that the dialogs raised during
@@ -1131,8 +1134,7 @@ namespace RMSLib.AppUI
         }
 
         /// <summary>
-        /// The field initialiser already creates the timer, so the null branch, including its Tick
-        /// hook, is skipped and the timer is only enabled here.
+        /// Creates the timer with its Tick hook on the first call, then enables it.
         /// </summary>
         static void InitAutoShutDown()
         {
