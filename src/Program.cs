@@ -75,6 +75,7 @@ namespace RMSLib.AppUI
 			uiMain.OnDisplayForm += name => tabs.SelectedTab = tabs.TabPages[name];
 			uiMain.RefreshTitle += () => form.Text = queueText.Text = uiMain.GetTitleText();
 			uiMain.ChangeStatus += text => status.Text = text;
+			uiMain.OnResumed += (s, e) => uiMain.RefreshAllData();
 			uiBLogin.LoginSuccess += () => uiMain.DisplayForm("menu");
 			uiBLogin.LoggedOff += (s, e) => uiMain.DisplayForm("login");
 			return form;

@@ -17,9 +17,11 @@ namespace RMSLib.AppUI
 			Size = new Size(420, 300);
 			Button gps = new Button { Text = "Fire GPS", Dock = DockStyle.Top, Height = 40 };
 			Button queue = new Button { Text = "Fire queue", Dock = DockStyle.Top, Height = 40 };
+			Button close = new Button { Text = "Close", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom, Height = 40 };
 			gps.Click += (s, e) => tThreads.GPSThread.FireNow = true;
 			queue.Click += (s, e) => tThreads.QueueThread.FireNow = true;
 			Controls.Add(_result);
+			Controls.Add(close);
 			Controls.Add(queue);
 			Controls.Add(gps);
 			_refresh.Tick += (s, e) => ShowResult();

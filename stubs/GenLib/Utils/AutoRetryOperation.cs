@@ -91,7 +91,7 @@ namespace GenLib.Utils
 			_lastTag = args.ResultTag;
 			if (CurrState != State.Running) return;
 			if (args.Result == OperationResult.Succ) Finish(Succ);
-			else if (args.StopTrying) Finish(null);
+			else if (args.StopTrying) Finish(Stopped);
 			else if (MaxAttempt != InfinitAttempt && Attempt >= MaxAttempt) Finish(MaxAttemptExceeded);
 			else if (MaxDuration > TimeSpan.Zero && Elapsed >= MaxDuration) Finish(MaxDurationExceeded);
 			else
