@@ -97,13 +97,19 @@ namespace GenLib
 		public static void Reboot()
 		{
 			Log.Add("Device reboot requested; the stand-in ends the program.", "Device");
-			Events.OnApplicationClose();
+			EndProgram();
 		}
 
 		public static void Shutdown()
 		{
 			Log.Add("Device shutdown requested; the stand-in ends the program.", "Device");
+			EndProgram();
+		}
+
+		static void EndProgram()
+		{
 			Events.OnApplicationClose();
+			System.Environment.Exit(0);
 		}
 	}
 }
