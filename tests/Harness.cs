@@ -202,6 +202,14 @@ namespace RMS.Tests
 			WaitFor(() => aSession.HasActiveSession && uiMain.tabMain.SelectedTab.Name == "menu");
 		}
 
+		public static void SwitchTenant(string id)
+		{
+			Click(uiBLogin.bnTenants);
+			WaitFor(() => Application.OpenForms.OfType<DeviceTenantList>().Any());
+			Ui(() => Application.OpenForms.OfType<DeviceTenantList>().Single().SelectedDeviceId = id);
+			Answer("OK");
+		}
+
 		/// Sends the queue now and waits until it is empty.
 		public static void SendQueue()
 		{

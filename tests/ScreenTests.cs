@@ -14,14 +14,6 @@ namespace RMS.Tests
 {
 	public class ScreenTests
 	{
-		static void SwitchTenant(string id)
-		{
-			Click(uiBLogin.bnTenants);
-			WaitFor(() => Application.OpenForms.OfType<DeviceTenantList>().Any());
-			Ui(() => Application.OpenForms.OfType<DeviceTenantList>().Single().SelectedDeviceId = id);
-			Answer("OK");
-		}
-
 		static string[] Fields()
 		{
 			return Ui(() => new[] { uiBLogin.tbDriverId.Text, uiBLogin.tbPinNumber.Text, uiBLogin.tbTruckNo.Text, uiBLogin.tbOdometer.Text });
@@ -41,6 +33,7 @@ namespace RMS.Tests
 			Ui(() => uiBLogin.cbRememberPin.Checked = true);
 			SwitchTenant("DEV-NORTH");
 			Assert.Equal(new[] { "102", "", "T2", "800" }, Fields());
+			Assert.DoesNotContain("4321", File.ReadAllText(Path.Combine(Bin, "lastLogin.xml.txt")));
 			Ui(() =>
 			{
 				uiBLogin.LoadLastLoginInfo();

@@ -53,6 +53,7 @@ namespace RMS.Tests
 			Ui(() =>
 			{
 				foreach (var t in AppVars.All) t.DataTable.Clear();
+				AppVars.RStopsList.Items.Clear();
 				aSession.HasLoggedIn = aSession.HasActiveSession = false;
 				aSession.Restore();
 				uiMain.DisplayForm("login");
@@ -62,6 +63,29 @@ namespace RMS.Tests
 			Assert.Contains("Would you like to resume previous session?", Answer("OK"));
 			WaitFor(() => Page == "menu" && AppVars.RStopsList.Items.Count == 2);
 			Assert.Contains("Resumed session (R-T2 on " + DateTime.Today.ToString("yyyy/MM/dd") + ") automatically.", Notes());
+		}
+
+		[Fact]
+		public void LoginAfterATenantSwitchDropsTheOtherTenantsStops()
+		{
+			Login("101", "1234", "T1", "5000");
+			SendQueue();
+			WaitFor(() => AppVars.dataStops.DataTable.Rows.Count == 3);
+			Ui(() =>
+			{
+				aSession.Restore();
+				uiMain.DisplayForm("login");
+			});
+			SwitchTenant("DEV-SOUTH");
+			Fill("102", "4321", "T2", "800");
+			Click(uiBLogin.bnLogin);
+			Answer("CONTINUE");
+			Answer("OK");
+			SendQueue();
+			WaitFor(() => AppVars.RStopsList.Items.Count == 2);
+			Assert.Equal(new[] { "4", "5" }, Ui(() => AppVars.dataStops.DataTable.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["id"]).ToArray()));
+			Reset();
+			SwitchTenant("DEV-NORTH");
 		}
 
 		[Fact]
