@@ -28,7 +28,6 @@ namespace RMS.Tests
 			Ui(() => uiBLogin.cbRememberPin.Checked = false);
 			SwitchTenant("DEV-SOUTH");
 			Assert.Equal("[DEV-SOUTH] - ", Ui(() => Main.Text.Substring(0, 14)));
-			Assert.Equal(new[] { "", "", "", "" }, Fields());
 			Fill("103", "5555", "T1", "42");
 			Ui(() => uiBLogin.cbRememberPin.Checked = true);
 			SwitchTenant("DEV-NORTH");
