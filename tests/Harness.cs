@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Serialization;
 using GenLib;
 using GenLib.Threads;
 using RMSLib;
@@ -221,6 +223,33 @@ namespace RMS.Tests
 		public static void Input(string line)
 		{
 			File.AppendAllText(GenLib.Periphery.PeripheryManager.InputFile, line + "\n");
+		}
+
+		/// Starts RMS.exe anew in a folder of its own with that config and what prepare puts there, until
+		/// done holds for its log or 40 s have passed; then ends it, removes the folder and returns the log.
+		public static string StartAnew(Config config, Action<string> prepare, Func<string, bool> done)
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "rms-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			try
+			{
+				foreach (string file in new[] { "RMS.exe", "GenLib.dll", "staticlists.xml" }) File.Copy(Path.Combine(Bin, file), Path.Combine(dir, file));
+				using (StreamWriter sw = new StreamWriter(Path.Combine(dir, "config.xml"))) new XmlSerializer(typeof(Config)).Serialize(sw, config);
+				prepare(dir);
+				string log = Path.Combine(dir, "log-rolling-" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
+				using (Process program = Process.Start(new ProcessStartInfo("mono", "RMS.exe") { WorkingDirectory = dir, UseShellExecute = false }))
+				{
+					DateTime end = DateTime.Now.AddSeconds(40);
+					while (!done(File.Exists(log) ? Read(log) : "") && DateTime.Now < end) Thread.Sleep(200);
+					program.Kill();
+					program.WaitForExit();
+				}
+				return File.Exists(log) ? Read(log) : "";
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
 		}
 
 		public static List<string> Notes()

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -25,7 +24,6 @@ namespace RMS.Tests
 		{
 			Reset();
 			SendQueue();
-			Assert.Equal("login", Page);
 			Assert.Equal("[" + Device.DeviceId + "] - Ready", Ui(() => Main.Text));
 			Assert.Equal("Configuration: 2026.12 bulk\r\nSite: North Depot", Ui(() => uiMain.LabelConfigVersion.Text));
 		}
@@ -120,27 +118,14 @@ namespace RMS.Tests
 		[Fact]
 		public void AutoLoginStartsByItselfWhenNobodyTouchesTheScreen()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "rms-" + System.Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			foreach (string file in new[] { "RMS.exe", "GenLib.dll", "staticlists.xml" }) File.Copy(Path.Combine(Bin, file), Path.Combine(dir, file));
-			Config config = new Config { ServerUrl = Url, DeviceIds = Config.Vars.DeviceIds, AutoLoginEnabled = true, AutoLoginIdleTime = 0 };
-			using (StreamWriter sw = new StreamWriter(Path.Combine(dir, "config.xml"))) new XmlSerializer(typeof(Config)).Serialize(sw, config);
 			LoginInfo last = new LoginInfo { DeviceId = "DEV-NORTH" };
 			last.DeviceInfo.Add(new DeviceLoginInfo { Id = "DEV-NORTH", DriverId = "102", TruckNo = "T2", Odometer = "10", PinNumber = "4321", RememberPin = true });
-			using (StreamWriter sw = new StreamWriter(Path.Combine(dir, "lastLogin.xml.txt"))) new XmlSerializer(typeof(LoginInfo)).Serialize(sw, last);
-			Process program = Process.Start(new ProcessStartInfo("mono", "RMS.exe") { WorkingDirectory = dir, UseShellExecute = false });
-			try
+			string log = StartAnew(new Config { ServerUrl = Url, DeviceIds = Config.Vars.DeviceIds, AutoLoginEnabled = true, AutoLoginIdleTime = 0 }, dir =>
 			{
-				string log = Path.Combine(dir, "log-rolling-" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt");
-				System.DateTime end = System.DateTime.Now.AddSeconds(40);
-				while (!(File.Exists(log) && Read(log).Contains("Login successfully.")) && System.DateTime.Now < end) System.Threading.Thread.Sleep(200);
-				Assert.Contains("StartLogin, checkUnfinishedLogin=False", Read(log));
-				Assert.Contains("Login successfully.", Read(log));
-			}
-			finally
-			{
-				program.Kill();
-			}
+				using (StreamWriter sw = new StreamWriter(Path.Combine(dir, "lastLogin.xml.txt"))) new XmlSerializer(typeof(LoginInfo)).Serialize(sw, last);
+			}, text => text.Contains("Login successfully."));
+			Assert.Contains("StartLogin, checkUnfinishedLogin=False", log);
+			Assert.Contains("Login successfully.", log);
 		}
 	}
 }

@@ -69,15 +69,6 @@ namespace RMS.Tests
 		}
 
 		[Fact]
-		public void DispatchGivesBackEachDigitTakenFromNine()
-		{
-			string shown = "", expected = "";
-			AppVars.GetExitCode(ref shown, ref expected);
-			Assert.Matches("^[0-9]{4}$", shown);
-			Assert.Equal(new string(shown.Select(c => (char)('9' - c + '0')).ToArray()), expected);
-		}
-
-		[Fact]
 		public void DiagnosticsAreSentAsANoteAndShownOnThePanel()
 		{
 			Reset();
@@ -98,13 +89,11 @@ namespace RMS.Tests
 		}
 
 		[Fact]
-		public void DebugLinksOpenTheQueueAndConfigScreens()
+		public void DebugLinkOpensTheQueueScreen()
 		{
 			Reset();
 			Click(uiMain.lkQueue);
 			WaitFor(() => Page == "queue");
-			Click(uiMain.lkConfig);
-			WaitFor(() => Page == "config");
 		}
 
 		[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using GenLib;
 using GenLib.Threads;
@@ -97,11 +98,11 @@ namespace RMS.Tests
 			rqNote.AddDeviceStatusNote("Kept across a restart.");
 			tQueue.SendQueue(true);
 			WaitFor(() => Main.Text == "[" + Device.DeviceId + "] - 1 item to send");
-			tQueue.LoadQueue();
-			Assert.Equal(1, tQueue.RequestCount);
-			Ui(() => Config.Vars.ServerUrl = Url);
-			SendQueue();
-			WaitFor(() => Main.Text.EndsWith("- Ready"));
+			StartAnew(new Config { ServerUrl = Url, DeviceIds = Config.Vars.DeviceIds }, dir =>
+			{
+				Directory.CreateDirectory(Path.Combine(dir, "data"));
+				File.Copy(Path.Combine(Bin, "data", "queue.xml"), Path.Combine(dir, "data", "queue.xml"));
+			}, log => ServerLog().Contains("text=Kept across a restart."));
 			Assert.Contains("text=Kept across a restart.", ServerLog());
 		}
 

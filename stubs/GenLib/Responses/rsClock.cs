@@ -1,5 +1,5 @@
 // Replacement of the maker's general library (GenLib, not to be had): the server's clock answer. The
-// device clock is not set here; the difference is logged.
+// device clock is not set here; the server's time and the device's are logged.
 using System;
 
 namespace GenLib.Responses
