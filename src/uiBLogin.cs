@@ -171,6 +171,7 @@ namespace RMSLib.AppUI
 				Device.DeviceId = fDeviceTenants.SelectedDeviceId;
 				RefresdLoginInfo(Device.DeviceId);
 			}
+			fDeviceTenants.Dispose();
 		}
 
 		static void NetworkChange_NetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e)
@@ -403,7 +404,10 @@ namespace RMSLib.AppUI
 			{
 				XmlSerializer xs = new XmlSerializer(typeof(LoginInfo));
 
-				using (StreamWriter sw = new StreamWriter(_sLastLoginInfoFilename, false))
+				// The record is serialized in memory first, so the file is rewritten only when the
+				// whole record is ready, and a failure leaves the saved logins in place.
+				using (MemoryStream ms = new MemoryStream())
+				using (StreamWriter sw = new StreamWriter(ms))
 				{
 					LoginInfo loginInfo = _lastLoginInfo;
 					DeviceLoginInfo devInfo = _lastLoginInfo.CurrentDeviceInfo;
@@ -444,10 +448,12 @@ namespace RMSLib.AppUI
 					devInfo.PinNumber = (devInfo.RememberPin ? tbPinNumber.Text : string.Empty);
 
 					xs.Serialize(sw, loginInfo);
+					File.WriteAllBytes(_sLastLoginInfoFilename, ms.ToArray());
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Log.Add("Unable to save login info: " + ex.Message, LogSource);
 			}
 		}
 
@@ -1011,6 +1017,7 @@ namespace RMSLib.AppUI
 			DiagnoPanel fDiagno = new DiagnoPanel();
 
 			fDiagno.ShowDialog();
+			fDiagno.Dispose();
 		}
 
 		private static void bnDiagnostics_Click(object sender, EventArgs e)

@@ -39,6 +39,13 @@ namespace RMS.Tests
 				Device.DeviceId = "DEV-SOUTH";
 			});
 			Assert.Equal(new[] { "103", "5555", "T1", "42" }, Fields());
+			string saved = File.ReadAllText(Path.Combine(Bin, "lastLogin.xml.txt"));
+			Ui(() =>
+			{
+				uiBLogin.LastLoginInfo.DeviceId = "DEV-NONE";
+				uiBLogin.SaveLoginInfo(false);
+			});
+			Assert.Equal(saved, File.ReadAllText(Path.Combine(Bin, "lastLogin.xml.txt")));
 			Ui(() => Device.DeviceId = "DEV-NORTH");
 		}
 
