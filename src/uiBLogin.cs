@@ -155,7 +155,7 @@ namespace RMSLib.AppUI
 		{
 			if (!string.IsNullOrEmpty(Device.DeviceId))
 			{
-				RefresdLoginInfo(Device.DeviceId);
+				RefreshLoginInfo(Device.DeviceId);
 			}
 		}
 
@@ -169,7 +169,7 @@ namespace RMSLib.AppUI
 				// the switch would store this driver's data under the new tenant.
 				SaveLoginInfo(false);
 				Device.DeviceId = fDeviceTenants.SelectedDeviceId;
-				RefresdLoginInfo(Device.DeviceId);
+				RefreshLoginInfo(Device.DeviceId);
 			}
 			fDeviceTenants.Dispose();
 		}
@@ -331,7 +331,7 @@ namespace RMSLib.AppUI
 			_lastLoginDeviceId = _lastLoginInfo.DeviceId;
 		}
 
-		private static void RefresdLoginInfo(string deviceId)
+		private static void RefreshLoginInfo(string deviceId)
 		{
 			// Callers only pass a non-empty id. Device_DeviceIdChanged filters out empty ids
 			// before calling.
@@ -928,11 +928,11 @@ namespace RMSLib.AppUI
 			//
 			if (tbLogoutOdometer != null) 
 			{
-				int out_odomLogout = 0;
+				int iOdomLogout = 0;
                 odomLogout = tbLogoutOdometer.Text;
 				// An empty, non-numeric or negative finish odometer is rejected on a manual
 				// logout. On other logouts the start odometer is used in its place.
-				if (!int.TryParse(odomLogout, out out_odomLogout) || out_odomLogout < 0)
+				if (!int.TryParse(odomLogout, out iOdomLogout) || iOdomLogout < 0)
 				{
 					// The single & does no short-circuit. With bools it gives the same result as
 					// &&.

@@ -48,7 +48,7 @@ namespace RMSLib.AppUI
 
 		public static TabControl tabMain = null;
 		private static ColorScheme _colorScheme = ColorScheme.Day;
-        private static DateTime _titleDoubleClickTime = DateTime.MinValue;
+        private static DateTime _versionDoubleClickTime = DateTime.MinValue;
         public static MessageBar MessageBar;
         private static Dictionary<string, DateTime> s_armLiftSensorError = new Dictionary<string, DateTime>(); // key is ArmLiftSensor.GetDescString(), DateTime is last note time for the sensorId.
         private static string _lastGpsError = null;
@@ -118,10 +118,10 @@ namespace RMSLib.AppUI
 		/// </summary>
 		public static string GetTitleText()
 		{
-		    int iwTQC = tQueue.RequestCount;
+		    int requestCount = tQueue.RequestCount;
 
 			return String.Format("[{0}] - ", Device.DeviceId)
-                + (iwTQC == 0 ? "Ready" : iwTQC + " item" + (iwTQC == 1 ? "" : "s") + " to send");
+                + (requestCount == 0 ? "Ready" : requestCount + " item" + (requestCount == 1 ? "" : "s") + " to send");
 		}
 
 		public static void RefreshTitleText()
@@ -168,7 +168,7 @@ namespace RMSLib.AppUI
 
 			if (LabelProgramVersion != null)
 			{
-				LabelProgramVersion.DoubleClick += new System.EventHandler(LabelTitleVersion_DoubleClick);
+				LabelProgramVersion.DoubleClick += new System.EventHandler(LabelProgramVersion_DoubleClick);
 				LabelProgramVersion.Enabled = true;
 			}
 
@@ -184,7 +184,7 @@ namespace RMSLib.AppUI
             // Hook-up GPS Events
 			Device.Peripheries.GPS.ShouldCapture += new EventHandler<LocationEventArgs>(GPS_ShouldCapture);
 			Device.Peripheries.GPS.SignalLost += new EventHandler(GPS_SignalLost);
-			Device.Peripheries.GPS.ErrorOccured += new EventHandler<ErrorEventArgs>(tGPS_ErrorOccured);
+			Device.Peripheries.GPS.ErrorOccured += new EventHandler<ErrorEventArgs>(GPS_ErrorOccured);
 
 			tThreads.CorrectionThread.TimerEvent += new tTimerThread.TimerDelegate(Correction_TimerEvent);
 
@@ -388,17 +388,17 @@ namespace RMSLib.AppUI
 		/// Two clicks on the version label within one second open the test panel; any slower click
 		/// only restarts the timer.
 		/// </summary>
-		private static void LabelTitleVersion_DoubleClick(object sender, EventArgs e)
+		private static void LabelProgramVersion_DoubleClick(object sender, EventArgs e)
 		{
 			// test entry point
-		    if ((DateTime.Now - _titleDoubleClickTime).TotalSeconds < 1.0)
+		    if ((DateTime.Now - _versionDoubleClickTime).TotalSeconds < 1.0)
 			{
 				TestPanel f = new TestPanel();
                 f.ShowDialog(_fMain);
 		    }
 		    else
 		    {
-		        _titleDoubleClickTime = DateTime.Now;
+		        _versionDoubleClickTime = DateTime.Now;
 		    }
 		}
 
@@ -469,7 +469,7 @@ namespace RMSLib.AppUI
 		/// repeating is recorded once. FireLogOff clears the last error so it is recorded again in
 		/// the next session.
 		/// </summary>
-		private static void tGPS_ErrorOccured(object sender, ErrorEventArgs e)
+		private static void GPS_ErrorOccured(object sender, ErrorEventArgs e)
 		{
             Exception innerException = e.GetException();
             string errorMessage = string.Format("GPS device error: {0}",
