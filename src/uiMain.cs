@@ -988,9 +988,7 @@ namespace RMSLib.AppUI
                 bool resumed = DoResumeSession();
                 if (resumed)
                 {
-                    string route = App.aSession.RouteNumber;
-                    string date = App.aSession.RouteDate;
-                    RMSLib.AppRequests.rqNote.AddDeviceStatusNote(string.Format("Resumed session ({0} on {1}) automatically.", route, date));
+                    RMSLib.AppRequests.rqNote.AddDeviceStatusNote(string.Format("Resumed session ({0} on {1}) automatically.", App.aSession.RouteNumber, App.aSession.RouteDate));
                     CrashReporter.TrackEvent("Session resumed automatically");
                 }
 
@@ -1255,9 +1253,8 @@ namespace RMSLib.AppUI
             if (rebootMsgBox.ShowDialog(fMain) == DialogResult.OK)
             {
                 // reboot the device
-                string NoteTitleReboot = "*** Rebooting device for server synchronisation *** ";
                 string newId = string.Empty;
-                RMSLib.AppRequests.rqNote.AddDeviceStatusNote(NoteTitleReboot, ref newId);
+                RMSLib.AppRequests.rqNote.AddDeviceStatusNote("*** Rebooting device for server synchronisation *** ", ref newId);
 
                 uiRLogin.SaveLoginInfo(false, true, true);
 
